@@ -1,0 +1,104 @@
+using System;
+using System.Text;
+using Microsoft.AspNetCore.Html;
+using Nop.Core.Infrastructure;
+using Nop.Core.Plugins;
+using Nop.Services.Events;
+using Nop.Services.Localization;
+using Nop.Services.Plugins;
+using Nop.Web.Areas.Admin.Models.Catalog;
+using Nop.Web.Framework.Events;
+
+namespace MelveVo.Plugin.Misc.SpeedTab
+{
+    public class AdminTabStripCreatedEventConsumer : IConsumer<AdminTabStripCreated>
+    {
+        #region Methods
+
+        /// <summary>
+        /// Handle admin tabstrip created event
+        /// </summary>
+        /// <param name="eventMessage">Event message</param>
+        public void HandleEvent(AdminTabStripCreated eventMessage)
+        {
+            if (eventMessage?.Helper == null)
+            {
+                return;
+            }
+
+            if (string.IsNullOrWhiteSpace(eventMessage.TabStripName))
+            {
+                return;
+            }
+
+            if (!eventMessage.TabStripName.Equals("product-edit") && !eventMessage.TabStripName.Equals("category-edit")
+                && !eventMessage.TabStripName.Equals("manufacturer-edit"))
+            {
+                return;
+            }
+
+            var tabStripName = eventMessage.TabStripName;
+
+            var pluginDescriptor = EngineContext.Current.Resolve<IPluginFinder>()
+                .GetPluginDescriptorBySystemName(Logger.PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
+
+            if (pluginDescriptor == null || !pluginDescriptor.Installed)
+            {
+                return;
+            }
+
+            
+            var ItemType = "";
+            var ItemId = 0;
+            if (tabStripName.Equals("product-edit"))
+            {
+                if (eventMessage.Helper.ViewData.Model is ProductModel product)
+                {
+                    ItemType = "Product";
+                    ItemId = product.Id;
+                }
+            }
+            else if (tabStripName.Equals("category-edit"))
+            {
+                if (eventMessage.Helper.ViewData.Model is CategoryModel category)
+                {
+                    ItemType = "Category";
+                    ItemId = category.Id;
+                }
+            }
+            else if (tabStripName.Equals("manufacturer-edit"))
+            {
+                if (eventMessage.Helper.ViewData.Model is ManufacturerModel manufacturer)
+                {
+                    ItemType = "Manufacturer";
+                    ItemId = manufacturer.Id;
+                }
+            }
+
+            if (ItemId == 0) return;
+
+            var item = EngineContext.Current.Resolve<ILocalizationService>().GetResource("Hooks.ItemId");
+            var url = string.Format("{0}/Edit/{1}", ItemType, ItemId);
+            var plugin = "MelveVo.Plugin.Misc.SpeedTab";
+            var onclick = string.Format("SpeedTabLink('{0}','{1}', '{2}');", plugin, url, item);
+            var href = string.Format("javascript:{0}", plugin);
+            var sb = new StringBuilder();
+
+            sb.AppendLine("@{");
+            sb.AppendLine("if (Context.Request.Query[\"" + tabStripName 
+                + "\"] == \"speedtab.\") {Context.Response.Redirect(\"" 
+                + onclick +"\");}");
+            sb.AppendLine("if (Context.Request.Query[\"" + tabStripName 
+                + "\"] == \"textprompts\") {Context.Response.Redirect(\"" 
+                + href + "\");}");
+            sb.AppendLine("if (Context.Request.Query[\"" + tabStripName 
+                + "\"] == \"plugin\") {Context.Response.Redirect(\"" 
+                + plugin + "\"); return;}");
+            sb.AppendLine("}");
+
+            eventMessage.BlocksToRender.Add(new HtmlString(sb.ToString()));
+        }
+        
+        #endregion
+    }
+}

@@ -1,0 +1,18 @@
+using System.Data;
+using FluentMigrator.Builders.Create.Table;
+using MelveVo.Plugin.Misc.SpeedTab.Domain;
+using Nop.Data.Extensions;
+using Nop.Data.Mapping.Builders;
+
+namespace MelveVo.Plugin.Misc.SpeedTab.Data
+{
+    public class SpeedTabProductBuilder : NopEntityBuilder<SpeedTabProduct>
+    {
+        public override void MapEntity(CreateTableExpressionBuilder table)
+        {
+            table
+                .WithColumn(nameof(SpeedTabProduct.SpeedTabItemId)).AsInt32().ForeignKey<SpeedTabItem>(onDelete: Rule.Cascade)
+                .WithColumn(nameof(SpeedTabProduct.ProductId)).AsInt32().Indexed();
+        }
+    }
+}

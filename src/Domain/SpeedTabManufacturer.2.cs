@@ -1,0 +1,14 @@
+using Nop.Core;
+
+namespace MelveVo.Plugin.Misc.SpeedTab.Domain
+{
+    /// <summary>
+    /// Represents a Manufacturer item entity
+    /// </summary>
+    public class SpeedTabManufacturer : BaseEntity
+    {
+        public int SpeedTabItemId { get; set; }
+
+        public int ManufacturerId { get; set; }
+    }
+}

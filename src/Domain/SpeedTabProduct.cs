@@ -1,0 +1,13 @@
+using Nop.Core;
+
+namespace MelveVo.Plugin.Misc.SpeedTab.Domain;
+
+/// <summary>
+/// SimpleTab Product
+/// </summary>
+public class SpeedTabProduct : BaseEntity
+{
+    public int SpeedTabItemId { get; set; }
+
+    public int ProductId { get; set; }
+}
