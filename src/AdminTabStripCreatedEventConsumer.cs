@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Microsoft.AspNetCore.Html;
 using Nop.Core.Infrastructure;
-using Nop.Core.Plugins;
 using Nop.Services.Events;
 using Nop.Services.Localization;
 using Nop.Services.Plugins;
@@ -19,7 +18,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab
         /// Handle admin tabstrip created event
         /// </summary>
         /// <param name="eventMessage">Event message</param>
-        public void HandleEvent(AdminTabStripCreated eventMessage)
+        public async Task HandleEventAsync(AdminTabStripCreated eventMessage)
         {
             if (eventMessage?.Helper == null)
             {
@@ -39,8 +38,8 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 
             var tabStripName = eventMessage.TabStripName;
 
-            var pluginDescriptor = EngineContext.Current.Resolve<IPluginFinder>()
-                .GetPluginDescriptorBySystemName(Logger.PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
+            var pluginDescriptor = await EngineContext.Current.Resolve<IPluginService>()
+                .GetPluginDescriptorBySystemNameAsync<SpeedTabPlugin>(PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
 
             if (pluginDescriptor == null || !pluginDescriptor.Installed)
             {
@@ -77,7 +76,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 
             if (ItemId == 0) return;
 
-            var item = EngineContext.Current.Resolve<ILocalizationService>().GetResource("Hooks.ItemId");
+            var item = await EngineContext.Current.Resolve<ILocalizationService>().GetResourceAsync("Hooks.ItemId");
             var url = string.Format("{0}/Edit/{1}", ItemType, ItemId);
             var plugin = "MelveVo.Plugin.Misc.SpeedTab";
             var onclick = string.Format("SpeedTabLink('{0}','{1}', '{2}');", plugin, url, item);

@@ -13,6 +13,10 @@ public static class PluginLog
     public static string[] SystemName2Packs => [StringHelper.Get(Strings.SystemName2Pack)];
     public static string SystemName3 => StringHelper.Get(Strings.SystemName3);
     public static string Folder => StringHelper.Get(Strings.Folder1);
+    public static string DemoStoreUrl => StringHelper.Get(Strings.DemoStoreUrl);
+    public static string PluginDemoCode => StringHelper.Get(Strings.PluginDemoCode);
+    public static string PluginDemoCode2 => StringHelper.Get(Strings.PluginDemoCode2);
+    public static string CodePwSystemFormat => StringHelper.Get(Strings.CodePwSystemFormat);
     public static DateTime NopCommerceReleaseDate => new(2026, 10, 27);
 
     #endregion

@@ -1,6 +1,8 @@
 using MelveVo.Plugin.Misc.SpeedTab.Components;
 using MelveVo.Plugin.Misc.SpeedTab.Components.Admin;
 using MelveVo.Plugin.Misc.SpeedTab.Domain;
+using MelveVo.Plugin.Misc.SpeedTab.Extensions;
+using MelveVo.Plugin.Misc.SpeedTab.Security;
 using MelveVo.Plugin.Misc.SpeedTab.Services;
 using Nop.Core;
 using Nop.Core.Domain.Cms;
@@ -9,7 +11,6 @@ using Nop.Data;
 using Nop.Services.Cms;
 using Nop.Services.Common;
 using Nop.Services.Configuration;
-using Nop.Services.Helpers;
 using Nop.Services.Plugins;
 using Nop.Services.Security;
 using Nop.Web.Framework.Infrastructure;
@@ -28,7 +29,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 
 		public override string GetConfigurationPageUrl()
 		{
-			return _webHelper.GetStoreLocation() + "Admin/SpeedTab/Prepare";
+			return _webHelper.GetStoreLocation() + "Admin/SpeedTabSettings/Configure";
 		}
 
 		public Task<IList<string>> GetWidgetZonesAsync()
@@ -95,6 +96,9 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 			};
 			await settingService.SaveSettingAsync(settings);
 
+			//permissions
+			await EngineContext.Current.Resolve<IPermissionService>().InstallPermissionsAsync(new SpeedTabPermissionProvider());
+
 			var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
 			if (!widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
 			{
@@ -107,11 +111,11 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 		public override async Task UninstallAsync()
 		{
 		//locales
-		await MelveVo.Plugin.Misc.SpeedTab.Logger.InstallLocaleResources.UnInstallAsync(MelveVo.Plugin.Misc.SpeedTab.Logger.PluginLog.SystemName);
+		await MelveVo.Plugin.Misc.SpeedTab.Logger.InstallLocaleResources.UnInstallAsync(PluginLog.SystemName);
 
 		//permissions
 		var permissionService = EngineContext.Current.Resolve<IPermissionService>();
-			await permissionService.DeletePermissionAsync("MelveVo.Plugin.Misc.AdminSpeedTab");
+			await permissionService.UninstallPermissionsAsync(new SpeedTabPermissionProvider());
 
 		//settings
 		var settingService = EngineContext.Current.Resolve<ISettingService>();

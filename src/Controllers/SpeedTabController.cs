@@ -25,7 +25,6 @@ using Nop.Core.Events;
 using Nop.Services.Attributes;
 using Nop.Services.Catalog;
 using Nop.Services.Customers;
-using Nop.Services.Helpers;
 using Nop.Services.Html;
 using Nop.Services.Localization;
 using Nop.Services.Logging;

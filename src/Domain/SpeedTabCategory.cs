@@ -1,14 +1,11 @@
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
-using Nop.Core.Domain.Discounts;
 using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Security;
 using Nop.Core.Domain.Seo;
-using Nop.Core.Domain.Shipping;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Events;
-using Nop.Services.ExportImport;
 using MelveVo.Plugin.Misc.SpeedTab.Models.Admin;
 using MelveVo.Plugin.Misc.SpeedTab.Services;
 

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using b = MelveVo.Plugin.Misc.SpeedTab.PluginInfo;
 
 namespace MelveVo.Plugin.Misc.SpeedTab.Extensions
 {

@@ -1,3 +1,4 @@
+using MelveVo.Plugin.Misc.SpeedTab.Security;
 using Nop.Services.Events;
 using Nop.Services.Localization;
 using Nop.Services.Security;
@@ -26,7 +27,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
             return;
 
         //check permission
-        if (!await _permissionService.AuthorizeAsync("ZENDATRA.Admin.Catalog.SpeedTab"))
+        if (!await _permissionService.AuthorizeAsync(SpeedTabPermissionProvider.AccessManageSpeedTab.SystemName))
             return;
 
         //add a new menu items
@@ -71,7 +72,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
         var plugTypesMenuItem = new AdminMenuItem
         {
             Title = await _localizationService.GetResourceAsync("DormeFenSpeedTab.Types.SingleType"),
-            Url = "/Admin/SimpleTab/Configure",
+            Url = "/Admin/SpeedTabSettings/Configure",
             Visible = true,
             SystemName = "DormeFenSpeedTabTypes",
             IconClass = "far fa-dot-circle",

@@ -1,11 +1,8 @@
 using Nop.Core;
 using Nop.Core.Configuration;
 using Nop.Core.Domain.Stores;
-using Nop.Core.Http.Extensions;
 using Nop.Core.Infrastructure;
-using Nop.Services.Authentication.External;
 using Nop.Services.Configuration;
-using Nop.Services.Directory;
 using Nop.Services.Localization;
 using Nop.Services.Plugins;
 using Nop.Services.Stores;
@@ -13,9 +10,10 @@ using Nop.Web.Framework.Mvc.Routing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http.Json;
 using System.Text;
+using Microsoft.Extensions.Configuration;
 using System.Threading.Tasks;
-using b = MelveVo.Plugin.Misc.SpeedTab.PluginInfo;
 
 namespace MelveVo.Plugin.Misc.SpeedTab.Logger
 {
@@ -56,6 +54,100 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Logger
 
             await CheckRegisted();
         }
+
+        #region Licence state
+
+        private static readonly Dictionary<string, DateTime> _grantedTrials = new(StringComparer.OrdinalIgnoreCase);
+        private readonly List<string> _errors = new();
+        private string _debug = "";
+
+        /// <summary>
+        /// Gets the licence status of the store: registered, expired, in a trial granted by the licence server, or with the trial over
+        /// </summary>
+        public Task<LicenseStatus> GetLicenseStatusAsync()
+        {
+            if (IsRegisted)
+                return Task.FromResult(LicenseStatus.Registered);
+            if (IsExpired)
+                return Task.FromResult(LicenseStatus.Expired);
+            return Task.FromResult(GetTrialPeriodEnd() > DateTime.UtcNow ? LicenseStatus.Trial : LicenseStatus.TrialExpired);
+        }
+
+        public Task<string> GetStoreUrlAsync() => Task.FromResult(StoreUrl);
+
+        /// <summary>
+        /// Gets the end of the trial the licence server granted to this store, if any
+        /// </summary>
+        public DateTime? GetTrialPeriodEnd()
+        {
+            lock (_grantedTrials)
+                return _grantedTrials.TryGetValue(StoreUrl ?? "", out var end) ? end : null;
+        }
+
+        /// <summary>
+        /// Gets the reason the plug-in does not work for the store; empty when it does
+        /// </summary>
+        public async Task<string> GetMessageAboutLicenceAsync()
+        {
+            var status = await GetLicenseStatusAsync();
+            if (status is LicenseStatus.Registered or LicenseStatus.Trial)
+                return "";
+            if (!string.IsNullOrEmpty(ErrorMessage))
+                return ErrorMessage;
+            return await EngineContext.Current.Resolve<ILocalizationService>().GetResourceAsync(status == LicenseStatus.Expired
+                ? "Admin.MelveVo.Plugin.Misc.SpeedTab.Licence.Expired" : "Admin.MelveVo.Plugin.Misc.SpeedTab.Licence.TrialExpired");
+        }
+
+        /// <summary>
+        /// Asks the maker's licence server for a trial for the store
+        /// </summary>
+        /// <returns>Whether a trial was granted</returns>
+        public async Task<bool> RenewTrialPeriodAsync()
+        {
+            _errors.Clear();
+            var serverUrl = EngineContext.Current.Resolve<IConfiguration>()?["SpeedTab:LicenceServerUrl"];
+            _debug = $"Trial request for {StoreUrl} to {serverUrl}";
+            if (string.IsNullOrWhiteSpace(serverUrl))
+            {
+                _errors.Add("The licence server address is not set");
+                return false;
+            }
+
+            try
+            {
+                var client = EngineContext.Current.Resolve<IHttpClientFactory>()?.CreateClient("LicenceServer") ?? new HttpClient();
+                using var response = await client.PostAsJsonAsync(serverUrl, new { StoreUrl, PluginLog.ReleaseVersion });
+                var answer = await response.Content.ReadFromJsonAsync<TrialAnswer>();
+                _debug += $"; status {(int)response.StatusCode}; {answer?.Debug}";
+                _errors.AddRange(answer?.Errors ?? []);
+                if (!response.IsSuccessStatusCode || answer is not { Granted: true, TrialEnd: not null })
+                {
+                    if (!_errors.Any())
+                        _errors.Add($"The licence server refused the trial ({(int)response.StatusCode})");
+                    return false;
+                }
+
+                lock (_grantedTrials)
+                    _grantedTrials[StoreUrl ?? ""] = answer.TrialEnd.Value;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                _errors.Add($"The licence server could not be reached: {ex.Message}");
+                _debug += "; " + ex;
+                return false;
+            }
+        }
+
+        public bool HasErrors() => _errors.Any();
+
+        public IList<string> GetErrors() => _errors;
+
+        public string GetDebug() => _debug;
+
+        private record TrialAnswer(bool Granted, DateTime? TrialEnd, List<string> Errors, string Debug);
+
+        #endregion
 
         private string FormatStoreUrl(string storeUrl)
         {

@@ -29,6 +29,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Logger
 
             _fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
             _logFilePath = _fileProvider.MapPath("~/NopDbLogs/" + _pluginName + ".txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(_logFilePath));
         }
 
         #endregion

@@ -50,7 +50,7 @@ public class SpeedTabSettingsController : BaseAdminController
     }
     #endregion
     #region Actions
-    [CheckPermission("MelveVo.SpeedTab")]
+    [CheckPermission("MelveVo.SpeedTab.AccessManageSpeedTab")]
     public async Task<IActionResult> Configure()
     {
         await InstallLocaleResources.UpdateAsync();
@@ -74,7 +74,7 @@ public class SpeedTabSettingsController : BaseAdminController
         return View(GetViewPath("Configure"), model);
     }
 
-    [CheckPermission("MelveVo.SpeedTab")]
+    [CheckPermission("MelveVo.SpeedTab.AccessManageSpeedTab")]
     [HttpPost]
     public async Task<IActionResult> Configure(SpeedTabSettingsModel model)
     {
@@ -86,19 +86,19 @@ public class SpeedTabSettingsController : BaseAdminController
         await _settingService.SaveSettingAsync(settings);
         await _staticCacheManager.RemoveAsync(NopSettingsDefaults.SettingsAllAsDictionaryCacheKey);
         await _vsn.RefreshRegisterAsync();
-        await _staticCacheManager.RemoveByPrefixAsync("Nop.pres.plugins.speedtab.product");
+        await _staticCacheManager.RemoveByPrefixAsync(Infrastructure.Cache.ModelCacheEventConsumer.SpeedTab_Pattern_PrefixCacheKey);
         SuccessNotification(await _localizationService.GetResourceAsync("Admin.Plugins.Saved"));
         return await Configure();
     }
 
-    [CheckPermission("MelveVo.SpeedTab")]
+    [CheckPermission("MelveVo.SpeedTab.AccessManageSpeedTab")]
     public IActionResult ClearLogFile()
     {
         _zendatraLogger.ClearLogFile();
         return RedirectToAction("Configure", "SpeedTabSettings", new { area = AreaNames.ADMIN });
     }
 
-    [CheckPermission("MelveVo.SpeedTab")]
+    [CheckPermission("MelveVo.SpeedTab.AccessManageSpeedTab")]
     public async Task<IActionResult> GetLogFile()
     {
         byte[] fileContent = await _zendatraLogger.ReadAllBytesAsync();
@@ -113,7 +113,7 @@ public class SpeedTabSettingsController : BaseAdminController
         }
     }
 
-    [CheckPermission("MelveVo.SpeedTab")]
+    [CheckPermission("MelveVo.SpeedTab.AccessManageSpeedTab")]
     public async Task<IActionResult> ExtendTrial()
     {
         if (!await _vsn.RenewTrialPeriodAsync())

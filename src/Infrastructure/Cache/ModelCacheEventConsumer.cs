@@ -12,31 +12,28 @@ public class ModelCacheEventConsumer
     /// </summary>
     public const string SpeedTab_Pattern_PrefixCacheKey = "MelveVo.SpeedTab.";
     /// <summary> 
-    /// Gets a key for caching
+    /// Gets a key for caching of view paths
     /// </summary>
-    public static CacheKey THEMES_PATH_CacheKey => new CacheKey("ZENDATRA.ModelCacheEventConsumer.THEMES_PATH");
+    /// <remarks>
+    /// {0} : theme name, {1} : file
+    /// </remarks>
+    public static CacheKey THEMES_PATH_CacheKey => new CacheKey(SpeedTab_Pattern_PrefixCacheKey + "THEMES_PATH-{0}-{1}");
 
     /// <summary>
     /// Gets a key for caching of speed tabs
     /// </summary>
     /// <remarks>
-    /// {0} : available speedTab tabs
+    /// {0} : product id, {1} : store id, {2} : language id, {3} : customer role ids
     /// </remarks>
-    public static CacheKey SpeedTab_CacheKey => new CacheKey("ZENDATRA.ModelCacheEventConsumer.SpeedTab-{0}");
+    public static CacheKey SpeedTab_CacheKey => new CacheKey(SpeedTab_Pattern_PrefixCacheKey + "SpeedTab-{0}-{1}-{2}-{3}");
 
     /// <summary>
     /// Gets a key for caching of speed tabs_has_categories
     /// </summary>
-    /// <remarks>
-    /// {0} : available speedTab tabs has categories
-    /// </remarks>
-    public static CacheKey SpeedTabCategoriesHasValues_CacheKey => new CacheKey("ZENDATRA.ModelCacheEventConsumer.SpeedTab.Has.Categories-{0}");
+    public static CacheKey SpeedTabCategoriesHasValues_CacheKey => new CacheKey(SpeedTab_Pattern_PrefixCacheKey + "SpeedTab.Has.Categories");
 
     /// <summary>
     /// Gets a key for caching of speed tabs_has_manufacturers
     /// </summary>
-    /// <remarks>
-    /// {0} : available speedTab tabs has manufacturers
-    /// </remarks>
-    public static CacheKey SpeedTabManufacturersHasValues_CacheKey => new CacheKey("ZENDATRA.ModelCacheEventConsumer.SpeedTab.Has.Manufacturers-{0}");
+    public static CacheKey SpeedTabManufacturersHasValues_CacheKey => new CacheKey(SpeedTab_Pattern_PrefixCacheKey + "SpeedTab.Has.Manufacturers");
 }

@@ -5,21 +5,6 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
 {
     public partial record AddSpeedTabModel : BaseSearchModel
     {
-        #region Properties
-
-        [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.SpeedTab.List.SearchTabName")]
-        public string SearchTabName { get; set; }
-
-        [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.SpeedTab.List.SearchTabAdminComment")]
-        public string SearchTabAdminComment { get; set; }
-
-        public string EntityGroup { get; set; }
-
-        public int EntityId { get; set; }
-
-        public int[] SelectedSpeedTabIds { get; set; }
-
-        #endregion
     }
 
     public partial record SpeedTabCategoryListModel : BasePagedListModel<SpeedTabCategoryModel>

@@ -3,7 +3,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin;
 
-public record AddSpeedTabModel : BaseSearchModel
+public partial record AddSpeedTabModel : BaseSearchModel
 {
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.SpeedTab.List.SearchTabName")]
     public string SearchTabName { get; set; }

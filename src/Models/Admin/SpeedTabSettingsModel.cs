@@ -75,6 +75,10 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
 
         public bool IsRegisted { get; set; }
 
+        public Logger.LicenseStatus LicenseStatus { get; set; }
+
+        public DateTime? TrialPeriodEnd { get; set; }
+
         #endregion Properties
     }
 }

@@ -5,7 +5,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
     /// <summary>
     /// Represents a tab content model
     /// </summary>
-    public class TabContentModel : BaseNopModel
+    public record TabContentModel : BaseNopModel
     {
         public bool IsRegisted { get; set; }
 
