@@ -205,7 +205,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Controllers;
             {
                 foreach (var attribute in await _contactFormAttributeService.GetAllAttributesAsync())
                 {
-                    var controlId = string.Format(NopCatalogDefaults.ProductAttributeControlName, attribute.Id);
+                    var controlId = string.Format(ContactUsModel.ContactFormAttributeControlName, attribute.Id);
                     var attributeValues = string.Empty;
 
                     switch (attribute.AttributeControlType)
@@ -460,17 +460,6 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Controllers;
                         ReviewTypeId = additionalReview.ReviewTypeId,
                         Rating = additionalReview.Rating
                     }).ToList());
-
-                foreach (var additionalReview in additionalReviews)
-                {
-                    var productReviewReviewTypeMapping = new ProductReviewReviewTypeMapping
-                    {
-                        ProductReviewId = productReview.Id,
-                        ReviewTypeId = additionalReview.ReviewTypeId,
-                        Rating = additionalReview.Rating
-                    };
-                    await _reviewTypeService.InsertProductReviewReviewTypeMappingsAsync(productReviewReviewTypeMapping);
-                }
 
                 //notify store owner
                 if (_catalogSettings.NotifyStoreOwnerAboutNewProductReviews)

@@ -46,6 +46,8 @@ public static class NopHost
     /// <summary>The host's root: plug-ins, themes and host files are laid out in the output folder as nopCommerce lays them</summary>
     public static string Root => AppContext.BaseDirectory;
 
+    private static readonly HashSet<Type> MadeMapperProfiles = [];
+
     public static void AddNopHost(this IServiceCollection services, IConfiguration configuration)
     {
         var databasePath = Path.Combine(Root, configuration["Nop:DatabasePath"] ?? "App_Data/nop.db");
@@ -121,8 +123,8 @@ public static class NopHost
             foreach (var consumer in type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
                 services.AddScoped(consumer, type);
 
-        //mapper profiles
-        foreach (var type in types.Where(t => t.IsSubclassOf(typeof(BaseMapperProfile))))
+        //mapper profiles (Mapster's global configuration lives once per process, so each is made once)
+        foreach (var type in types.Where(t => t.IsSubclassOf(typeof(BaseMapperProfile)) && MadeMapperProfiles.Add(t)))
             Activator.CreateInstance(type);
 
         //plug-ins and their start-up classes

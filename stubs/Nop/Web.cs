@@ -63,7 +63,7 @@ namespace Nop.Web.Framework.Mvc.Filters
             public async Task OnAuthorizationAsync(AuthorizationFilterContext context)
             {
                 if (!await permissionService.AuthorizeAsync(permission))
-                    context.Result = new ForbidResult();
+                    context.Result = new StatusCodeResult(StatusCodes.Status403Forbidden);
             }
         }
     }

@@ -22,13 +22,18 @@ public class HostFixture : WebApplicationFactory<Program>
     {
     }
 
-    public HostFixture(bool install)
+    internal HostFixture(bool install)
     {
         if (install)
             InScopeAsync(sp => sp.GetRequiredService<PluginManager>().InstallAsync(SystemName)).GetAwaiter().GetResult();
     }
 
-    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseSetting("Nop:DatabasePath", _databasePath);
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        builder.UseSetting("Nop:DatabasePath", _databasePath);
+        builder.UseSetting("SpeedTab:LicenceServerUrl", "http://localhost/licence-server/trial");
+        builder.ConfigureServices(services => services.AddHttpClient("LicenceServer").ConfigurePrimaryHttpMessageHandler(() => Server.CreateHandler()));
+    }
 
     /// <summary>A client acting as the given customer (admin, guest or an identifier)</summary>
     public HttpClient ClientAs(string customer)
@@ -51,7 +56,7 @@ public class HostFixture : WebApplicationFactory<Program>
     public async Task<T> InScopeAsync<T>(Func<IServiceProvider, Task<T>> work)
     {
         var result = default(T);
-        await InScopeAsync(async sp => result = await work(sp));
+        await InScopeAsync(async sp => { result = await work(sp); });
         return result;
     }
 
