@@ -381,9 +381,12 @@ namespace Nop.Services.Themes
         Task<string> GetWorkingThemeNameAsync();
     }
 
-    public class ThemeContext : IThemeContext
+    /// <summary>
+    /// The store's theme, from the StoreInformationSettings.DefaultStoreTheme setting
+    /// </summary>
+    public class ThemeContext(Configuration.ISettingService settingService) : IThemeContext
     {
-        public Task<string> GetWorkingThemeNameAsync() => Task.FromResult("Default");
+        public Task<string> GetWorkingThemeNameAsync() => settingService.GetSettingByKeyAsync("StoreInformationSettings.DefaultStoreTheme", "Default");
     }
 }
 

@@ -67,6 +67,10 @@ public class ProductPageTests
             return await AddProductAsync(sp, "Phone");
         });
 
+        Assert.Contains(typeof(MelveVo.Plugin.Misc.SpeedTab.Components.SpeedTabViewComponent),
+            await host.InScopeAsync(sp => sp.GetRequiredService<Nop.Web.WidgetService>().GetWidgetComponentsAsync("productdetails_inside_overview_top")));
+        Assert.Equal(MelveVo.Plugin.Misc.SpeedTab.Logger.LicenseStatus.TrialExpired,
+            await host.InScopeAsync(sp => sp.GetRequiredService<MelveVo.Plugin.Misc.SpeedTab.Logger.TestDataPlugin>().GetLicenseStatusAsync()));
         var page = await host.ClientAs("guest").GetStringAsync($"/Product/Details/{product.Id}");
         Assert.Contains("<p>About Phone</p>", page);
         Assert.DoesNotContain("Shipping for all", page);
