@@ -207,7 +207,7 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
             model.Locales = await _localizedModelFactory.PrepareLocalizedModelsAsync(localizedModelConfiguration);
 
             //prepare available customer roles
-            await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model);
+            await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model, speedTabItem, excludeProperties);
 
             //prepare available stores
             await _storeMappingSupportedModelFactory.PrepareModelStoresAsync(model, speedTabItem, excludeProperties);
@@ -462,15 +462,15 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
         var mfId = 0;
         var prodId = 0;
 
-        if (searchModel.EntityGroup.Equals("catModel", StringComparison.InvariantCultureIgnoreCase))
+        if (searchModel.EntityGroup.Equals("Categories", StringComparison.InvariantCultureIgnoreCase))
         {
             catId = searchModel.EntityId;
         }
-        if (searchModel.EntityGroup.Equals("manufacturerModel", StringComparison.InvariantCultureIgnoreCase))
+        if (searchModel.EntityGroup.Equals("Manufacturers", StringComparison.InvariantCultureIgnoreCase))
         {
             mfId = searchModel.EntityId;
         } 
-        if (searchModel.EntityGroup.Equals("productModel", StringComparison.InvariantCultureIgnoreCase))
+        if (searchModel.EntityGroup.Equals("Products", StringComparison.InvariantCultureIgnoreCase))
         {
             prodId = searchModel.EntityId;
         }
@@ -483,9 +483,9 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
         //get SpeedTab items
         var speedTabItems = await _speedTabService.GetAllSpeedTabItemsAsync("", 
                                                                             "", 
+                                                                            prodId,
                                                                             catId,
                                                                             mfId,
-                                                                            prodId,
                                                                             searchModel.Page - 1, 
                                                                             searchModel.PageSize,
                                                                             true
