@@ -21,7 +21,6 @@ namespace Nop.Data
     {
         IQueryable<TEntity> Table { get; }
         Task<TEntity> GetByIdAsync(int? id);
-        Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null);
         Task<IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null, int pageIndex = 0, int pageSize = int.MaxValue);
         Task InsertAsync(TEntity entity, bool publishEvent = true);
         Task InsertAsync(IList<TEntity> entities, bool publishEvent = true);
@@ -96,9 +95,6 @@ namespace Nop.Data
 
         public async Task<TEntity> GetByIdAsync(int? id) =>
             id is null or 0 ? null : await Entities.FirstOrDefaultAsync(e => e.Id == id.Value);
-
-        public async Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null) =>
-            await (func?.Invoke(Table) ?? Table).ToListAsync();
 
         public async Task<IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null, int pageIndex = 0, int pageSize = int.MaxValue) =>
             await (func?.Invoke(Table) ?? Table).ToPagedListAsync(pageIndex, pageSize);

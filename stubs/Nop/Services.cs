@@ -272,7 +272,6 @@ namespace Nop.Services.Security
         Task<bool> AuthorizeAsync(string permissionSystemName);
         Task<bool> AuthorizeAsync(string permissionSystemName, Customer customer);
         Task InstallPermissionsAsync(IPermissionProvider permissionProvider);
-        Task DeletePermissionAsync(string permissionSystemName);
     }
 
     /// <summary>
@@ -310,13 +309,6 @@ namespace Nop.Services.Security
                         await mappingRepository.InsertAsync(new PermissionRecordCustomerRoleMapping { PermissionRecordId = record.Id, CustomerRoleId = role.Id });
                 }
             }
-        }
-
-        public async Task DeletePermissionAsync(string permissionSystemName)
-        {
-            var record = await permissionRepository.Table.FirstOrDefaultAsync(p => p.SystemName == permissionSystemName);
-            if (record is not null)
-                await permissionRepository.DeleteAsync(record);
         }
     }
 

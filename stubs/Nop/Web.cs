@@ -247,9 +247,7 @@ namespace Nop.Web.Framework.Infrastructure
 
     public static class PublicWidgetZones
     {
-        public static string ProductDetailsTop => "productdetails_top";
         public static string ProductDetailsInsideOverviewTop => "productdetails_inside_overview_top";
-        public static string ProductDetailsBottom => "productdetails_bottom";
     }
 
     public static class NopHttpDefaults
