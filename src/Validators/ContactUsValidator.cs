@@ -25,7 +25,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Validators
 
             RuleFor(x => x.Enquiry)
                 .NotEmpty()
-                .WithMessageAwait(localizationService.GetResourceAsync("Account.Fields.FullName.Required"));
+                .WithMessageAwait(localizationService.GetResourceAsync("ContactUs.Enquiry.Required"));
 
             #endregion
         }

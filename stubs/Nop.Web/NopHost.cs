@@ -3,6 +3,7 @@
 using System.Reflection;
 using System.Text.Json;
 using FluentMigrator.Runner;
+using FluentValidation;
 using FluentValidation.AspNetCore;
 using LinqToDB;
 using LinqToDB.Data;
@@ -111,6 +112,7 @@ public static class NopHost
         services.AddScoped<IPluginService, PluginManager>();
         services.AddScoped<PluginManager>();
         services.AddScoped<WidgetService>();
+        services.AddTransient<IValidator<Models.Catalog.ProductReviewsModel>, Validators.Catalog.ProductReviewsValidator>();
 
         var types = assemblies.Append(typeof(NopHost).Assembly).SelectMany(a => a.GetTypes()).Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition).ToList();
 

@@ -29,7 +29,7 @@ public class PublicActionsTests
     }
 
     [Fact]
-    public async Task Enquiry_queues_one_email_naming_the_product_and_an_empty_email_gets_the_validator_message()
+    public async Task Enquiry_queues_one_email_naming_the_product_and_empty_fields_get_the_validator_messages()
     {
         using var host = new HostFixture();
         var (productId, attributeId) = await host.InScopeAsync(async sp =>
@@ -40,10 +40,12 @@ public class PublicActionsTests
         });
 
         var guest = host.ClientAs("guest");
-        var refused = await (await guest.PostAsync("/SpeedTab/ContactUsSend", Form(("productId", $"{productId}"), ("FullName", "Ann"), ("Email", ""), ("Enquiry", "Blue?")))).Content.ReadAsStringAsync();
+        var refused = await (await guest.PostAsync("/SpeedTab/ContactUsSend", Form(("productId", $"{productId}"), ("FullName", ""), ("Email", ""), ("Enquiry", "")))).Content.ReadAsStringAsync();
         Assert.Contains("\"success\":false", refused);
         Assert.Contains("Enter email", refused);
         Assert.Contains("Please enter Phone number.", refused);
+        Assert.Single(refused.Split("Full name is required.").Skip(1));
+        Assert.Single(refused.Split("Enter enquiry").Skip(1));
 
         var sent = await (await guest.PostAsync("/SpeedTab/ContactUsSend", Form(("productId", $"{productId}"), ("FullName", "Ann"), ("Email", "ann@example.com"),
             ("Enquiry", "Is it blue?"), ($"speedtab_contact_form_attribute_{attributeId}", "555-1234")))).Content.ReadAsStringAsync();
@@ -60,7 +62,7 @@ public class PublicActionsTests
     }
 
     [Fact]
-    public async Task Review_from_a_registered_customer_is_saved_with_rating_9_as_default_and_a_guest_is_refused()
+    public async Task Review_from_a_registered_customer_is_saved_with_rating_9_as_default_and_a_guest_or_an_empty_review_is_refused()
     {
         using var host = new HostFixture();
         var productId = await host.InScopeAsync(async sp =>
@@ -76,6 +78,12 @@ public class PublicActionsTests
         Assert.Contains("Only registered users can write reviews", await host.ClientAs("guest").GetStringAsync($"/SpeedTab/ProductReviews?productId={productId}"));
 
         var admin = host.ClientAs("admin");
+        var empty = await (await admin.PostAsync("/SpeedTab/ProductReviewsAdd", Form(("productId", $"{productId}"), ("AddProductReview.Title", ""),
+            ("AddProductReview.ReviewText", ""), ("AddProductReview.Rating", "4")))).Content.ReadAsStringAsync();
+        Assert.Contains("\"success\":false", empty);
+        Assert.Contains("Review title is required.", empty);
+        Assert.Contains("Review text is required.", empty);
+
         Assert.Contains("\"success\":true", await (await admin.PostAsync("/SpeedTab/ProductReviewsAdd", Review())).Content.ReadAsStringAsync());
         Assert.Contains("Very good", await admin.GetStringAsync($"/SpeedTab/ProductReviews?productId={productId}"));
 

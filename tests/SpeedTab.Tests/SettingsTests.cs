@@ -16,9 +16,15 @@ public class SettingsTests : IClassFixture<HostFixture>
         new(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)));
 
     [Fact]
-    public async Task Saved_settings_come_back_on_the_page()
+    public async Task Saved_settings_come_back_on_the_page_and_a_refused_save_names_the_field()
     {
         var admin = _host.ClientAs("admin");
+        var refused = await (await admin.PostAsync("/Admin/SpeedTabSettings/Configure", Form(("DisplayOrderContactUs", "42"), ("DisplayOrderProductDescription", "abc"))))
+            .Content.ReadAsStringAsync();
+        Assert.Contains("The value &#x27;abc&#x27; is not valid for Display order of the Description tab.", refused);
+        Assert.DoesNotContain("The plugin has been saved.", refused);
+        Assert.NotEqual(42, await _host.InScopeAsync(async sp => (await sp.GetRequiredService<ISettingService>().LoadSettingAsync<SpeedTabSettings>()).DisplayOrderContactUs));
+
         var saved = await (await admin.PostAsync("/Admin/SpeedTabSettings/Configure", Form(("Enabled", "true"), ("DisplayOrderContactUs", "42"),
             ("WidgetZone", "productdetails_bottom"), ("SerialNumber", "*1234567890Pp-made-up")))).Content.ReadAsStringAsync();
         Assert.Contains("The plugin has been saved.", saved);
