@@ -81,21 +81,11 @@ namespace MelveVo.Plugin.Misc.SpeedTab
             var plugin = "MelveVo.Plugin.Misc.SpeedTab";
             var onclick = string.Format("SpeedTabLink('{0}','{1}', '{2}');", plugin, url, item);
             var href = string.Format("javascript:{0}", plugin);
-            var sb = new StringBuilder();
+            var context = eventMessage.Helper.ViewContext.HttpContext;
 
-            sb.AppendLine("@{");
-            sb.AppendLine("if (Context.Request.Query[\"" + tabStripName 
-                + "\"] == \"speedtab.\") {Context.Response.Redirect(\"" 
-                + onclick +"\");}");
-            sb.AppendLine("if (Context.Request.Query[\"" + tabStripName 
-                + "\"] == \"textprompts\") {Context.Response.Redirect(\"" 
-                + href + "\");}");
-            sb.AppendLine("if (Context.Request.Query[\"" + tabStripName 
-                + "\"] == \"plugin\") {Context.Response.Redirect(\"" 
-                + plugin + "\"); return;}");
-            sb.AppendLine("}");
-
-            eventMessage.BlocksToRender.Add(new HtmlString(sb.ToString()));
+            if (context.Request.Query[tabStripName] == "speedtab.") {context.Response.Redirect(onclick);}
+            if (context.Request.Query[tabStripName] == "textprompts") {context.Response.Redirect(href);}
+            if (context.Request.Query[tabStripName] == "plugin") {context.Response.Redirect(plugin); return;}
         }
         
         #endregion

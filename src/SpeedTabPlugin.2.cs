@@ -114,7 +114,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 
             var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
 
-            var companyNode = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "Open Source");
+            var companyNode = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "Oppen Source");
             if (companyNode == null)
             {
                 companyNode = new SiteMapNode
@@ -201,7 +201,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab
                 DisplayOrderProductSpecifications = 9996,
                 EnableRelatedProducts = false,
                 DisplayOrderRelatedProducts = 9997,
-                WidgetZone = AdminWidgetZones.ProductDetailsBlock,
+                WidgetZone = PublicWidgetZones.ProductDetailsInsideOverviewTop,
                 SerialNumber = "",
                 showDebugInfo = false,
                 Version = 201

@@ -229,7 +229,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Controllers
 
                 var enquiry = HtmlHelper.FormatText(model.Enquiry, false, true, false, false, false, false);
                 var body = new StringBuilder();
-                body.Append(string.Format("<p><strong>{0}</strong>: {1}</p>", await _localizationService.GetResourceAsync("ProductField"), WebUtility.HtmlEncode(await _localizationService.GetLocalizedAsync(store, x => x.Name))));
+                body.Append(string.Format("<p><strong>{0}</strong>: {1}</p>", await _localizationService.GetResourceAsync("ProductField"), WebUtility.HtmlEncode(await _localizationService.GetLocalizedAsync(product, x => x.Name))));
                 body.Append(string.Format("<p><strong>FullName</strong>: {0}</p>", WebUtility.HtmlEncode(fullName)));
                 body.Append(string.Format("<p><strong>Email</strong>: {0}</p>", WebUtility.HtmlEncode(email)));
                 body.Append(string.Format("<p><strong>{0}</strong>: <a href=\"{1}\">{2}</a></p>", await _localizationService.GetResourceAsync("ProductLink"), Url.RouteUrl("Product", new { productId = product.Id, SeName = await _urlRecordService.GetSeNameAsync(product, (await _workContext.GetWorkingLanguageAsync()).Id) }, _webHelper.IsCurrentConnectionSecured() ? "https" : "http"), await _localizationService.GetLocalizedAsync(product, x => x.Name, (await _workContext.GetWorkingLanguageAsync()).Id)));

@@ -110,6 +110,10 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Data
         /// <returns>The result returned by the database after executing the command</returns>
         public virtual int ExecuteSqlCommand(RawSqlString sql, bool doNotEnsureTransaction = false, int? timeout = null, params object[] parameters)
         {
+            Database.SetCommandTimeout(timeout);
+            if (doNotEnsureTransaction)
+                return Database.ExecuteSqlCommand(sql, parameters);
+
             using (var transaction = Database.BeginTransaction())
             {
                 var result = Database.ExecuteSqlCommand(sql, parameters);
@@ -141,7 +145,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Data
 
         public void Uninstall()
         {
-            var dbScript = "DROP TABLE [SpeedTabManufacturerMapping], [SpeedTabProductMapping], [SpeedTabCategoryMapping],[SpeedTab]";
+            var dbScript = "DROP TABLE IF EXISTS [SpeedTabManufacturerMapping], [SpeedTabProduct], [SpeedTabCategory], [SpeedTabItem]";
             Database.ExecuteSqlCommand(dbScript);
             ExecuteSqlScriptUnstall();
 

@@ -61,7 +61,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Helpers
             {
                 var fileProvider = EngineContext.Current.Resolve<INopFileProvider>()!;
 
-                string theCurrentPath = b.themes + currentThemeName + b.cshtml + file;
+                string theCurrentPath = b.themes + currentThemeName + b.designshared + file;
                 if (!fileProvider.FileExists(fileProvider.MapPath(theCurrentPath)))
                 {
                     theCurrentPath = b.caminho + file;
@@ -99,7 +99,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Helpers
                 string theCurrentPath = Logger.PluginLog.Folder + b.themes + currentThemeName + b.shared + file;
                 if (!fileProvider.FileExists(fileProvider.MapPath(theCurrentPath)))
                 {
-                    theCurrentPath = Logger.PluginLog.Folder + file;
+                    theCurrentPath = Logger.PluginLog.Folder + "/" + file;
                 }
 
                 return theCurrentPath;

@@ -49,7 +49,7 @@ public class ResolveViewPathHelper
             //if not, try to get the path of the view in the default theme folder
             if (!fileProvider.FileExists(fileProvider.MapPath(templatePath)))
             {
-                templatePath = $"Themes/Default/Views/{file}";
+                templatePath = $"/Themes/Default/Views/{file}";
             }
 
             if (!fileProvider.FileExists(fileProvider.MapPath(templatePath)))
@@ -91,7 +91,7 @@ public class ResolveViewPathHelper
             //if not, use the plugin folder
             if (!fileProvider.FileExists(fileProvider.MapPath(templatePath)))
             {
-                templatePath = $"{PluginLog.Folder}{file}";
+                templatePath = $"{PluginLog.Folder}/{file}";
             }
 
             return templatePath;

@@ -49,7 +49,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Logger
                     return;
 
                 // the message starts on a new line after the timestamp
-                message = string.Format("{0}: {1}{2}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss:ms"), Environment.NewLine, message);
+                message = string.Format("{0}: {1}{2}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss:fff"), Environment.NewLine, message);
 
                 // logfile не более 10 mb
                 try

@@ -181,7 +181,7 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
                 return speedTabs;
             }
             var sb = new StringBuilder();
-            sb.AppendLine(String.Format("Site:{0}, Language: {1}, Customer roles: {2}", productId, store.Id, language.Id, commaSeparatedAllowedCustomerRoleIds));
+            sb.AppendLine(String.Format("Site:{0}, Language: {1}, Customer roles: {2}", store.Id, language.Id, commaSeparatedAllowedCustomerRoleIds));
             foreach (var model in await GetSimpleTabByProductIdAsync(productId, store, language, sb))
             {
                 speedTabs.Add(new SimpleTab

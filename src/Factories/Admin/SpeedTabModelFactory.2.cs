@@ -169,7 +169,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Factories.Admin
         /// <returns>SpeedTab item model</returns>
         public virtual async Task<SpeedTabModel> PrepareSpeedTabModelAsync(SpeedTabModel model, SpeedTabItem speedTabItem, bool excludeProperties)
         {
-            Action<SpeedTabItemLocalizedModel, int> localizedModelConfiguration = null;
+            Func<SpeedTabItemLocalizedModel, int, Task> localizedModelConfiguration = null;
 
             if (model == null)
             {

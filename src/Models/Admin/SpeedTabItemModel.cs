@@ -13,7 +13,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
     /// Represents a Speed item model
     /// </summary>
     [Validator(typeof(SpeedTabItemValidator))]
-    public class SpeedTabItemModel : BaseNopEntityModel, ILocalizedModel<SpeedTabItemLocalizedModel>
+    public record SpeedTabItemModel : BaseNopEntityModel, ILocalizedModel<SpeedTabItemLocalizedModel>
     {
         #region Ctor
 
@@ -33,7 +33,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
         /// <summary>
         /// Represents a Speed tab product model
         /// </summary>
-        public class SpeedTabProductModel : BaseNopEntityModel
+        public record SpeedTabProductModel : BaseNopEntityModel
         {
             #region Properties
 
@@ -53,7 +53,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
         /// <summary>
         /// Represents a Speed tab add product to item model
         /// </summary>
-        public class AddProductModel : BaseNopModel
+        public record AddProductModel : BaseNopModel
         {
             #region Ctor
 
@@ -109,7 +109,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
         /// <summary>
         /// Represents a Speed tab add item to page model
         /// </summary>
-        public class AddSpeedTabModel : BaseNopModel
+        public record AddSpeedTabModel : BaseNopModel
         {
             #region Properties
 
@@ -132,7 +132,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
         /// <summary>
         /// Represents a Speed tab category model
         /// </summary>
-        public class SpeedTabCategoryModel : BaseNopEntityModel
+        public record SpeedTabCategoryModel : BaseNopEntityModel
         {
             #region Properties
 
@@ -152,7 +152,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Models.Admin
         /// <summary>
         /// Represents a Speed tab manufacturer model
         /// </summary>
-        public class SpeedTabManufacturerModel : BaseNopEntityModel
+        public record SpeedTabManufacturerModel : BaseNopEntityModel
         {
             #region Properties
 
