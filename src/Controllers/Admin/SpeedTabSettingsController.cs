@@ -224,7 +224,7 @@ public class SpeedTabSettingsController : BaseAdminController
     /// <returns>The view path </returns>
     private string GetViewPath(string viewName)
     {
-        return "~/Plugins/MelveVo.SpeedTab/Coust/Views/Admin/SpeedTab/" + viewName + ".cshtml";
+        return "~/Plugins/MelveVo.SpeedTab/Views/Admin/SpeedTab/" + viewName + ".cshtml";
     }
 
     #endregion
