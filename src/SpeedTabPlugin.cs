@@ -92,7 +92,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 				WidgetZone = PublicWidgetZones.ProductDetailsInsideOverviewTop,
 				SerialNumber = "",
 				showDebugInfo = false,
-				Version = 206
+				Version = PluginLog.ReleaseVersion
 			};
 			await settingService.SaveSettingAsync(settings);
 
@@ -137,7 +137,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 
 			//do not use DI, because it produces exception on the installation process
 			var settings = EngineContext.Current.Resolve<SpeedTabSettings>();
-			if (settings.Version < 206)
+			if (settings.Version < PluginLog.ReleaseVersion)
 			{
 				if (settings.Version == 200)
 				{
@@ -175,7 +175,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab
 				}
 				//do not use DI, because it produces exception on the installation process
 				var settingService = EngineContext.Current.Resolve<ISettingService>();
-				settings.Version = 206;
+				settings.Version = PluginLog.ReleaseVersion;
 				await settingService.SaveSettingAsync(settings);
 
 				await MelveVo.Plugin.Misc.SpeedTab.Logger.InstallLocaleResources.UpdateAsync();
