@@ -18,16 +18,16 @@ public interface ISpeedTabService
     /// strings, the id filters to zero, the page to the first one, the page size to one below
     /// int.MaxValue, and showHidden to false.
     /// </summary>
-    Task<IPagedList<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem>> GetAllSpeedTabItemsAsync(string name = "", string adminComment = "",
+    Task<IPagedList<SpeedTabItem>> GetAllSpeedTabItemsAsync(string name = "", string adminComment = "",
         int productId = 0, int categoryId = 0, int manufacturerId = 0, int pageIndex = 0, int pageSize = int.MaxValue - 1, bool showHidden = false);
 
-    Task InsertSpeedTabItemAsync(MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem speedTabItem);
+    Task InsertSpeedTabItemAsync(SpeedTabItem speedTabItem);
 
-    Task<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem> GetSpeedTabItemByIdAsync(int speedTabItemId);
+    Task<SpeedTabItem> GetSpeedTabItemByIdAsync(int speedTabItemId);
 
-    Task UpdateSpeedTabItemAsync(MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem speedTabItem);
+    Task UpdateSpeedTabItemAsync(SpeedTabItem speedTabItem);
 
-    Task DeleteSpeedTabItemAsync(MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem speedTabItem);
+    Task DeleteSpeedTabItemAsync(SpeedTabItem speedTabItem);
 
     /// <summary>
     /// Product links come back as an IPagedList, so callers must pass a page index and size.

@@ -56,11 +56,11 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
 
         #region Ctor
 
-        public SpeedTabProcessingService(IRepository<SpeedTabItem> speedTabItemMaprepository, 
-            IRepository<SpeedTabProduct> speedTabProductmaprepository, 
-            IRepository<SpeedTabCategory> speedTabCategorymaprepository,
-            IRepository<SpeedTabManufacturer> speedTabManufacturermaprepository,
-            IRepository<ProductManufacturer> productManufacturerMaprepository,
+        public SpeedTabProcessingService(IRepository<SpeedTabItem> speedTabItemRepository, 
+            IRepository<SpeedTabProduct> speedTabProductRepository, 
+            IRepository<SpeedTabCategory> speedTabCategoryRepository,
+            IRepository<SpeedTabManufacturer> speedTabManufacturerRepository,
+            IRepository<ProductManufacturer> productManufacturerRepository,
             IStaticCacheManager cacheManager,
             IAclService aclService, 
             IStoreMappingService storeMappingService,
@@ -74,11 +74,11 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             INopDataProvider dataProvider,
             CatalogSettings catalogSettings, SpeedTabSettings speedTabSettings)
         {
-            speedTabItemMapRepository = speedTabItemMaprepository;
-            speedTabProductMapRepository = speedTabProductmaprepository;
-            speedTabCategoryMapRepository = speedTabCategorymaprepository;
-            speedTabManufacturerMapRepository = speedTabManufacturermaprepository;
-            productManufacturerMapRepository = productManufacturerMaprepository;
+            speedTabItemMapRepository = speedTabItemRepository;
+            speedTabProductMapRepository = speedTabProductRepository;
+            speedTabCategoryMapRepository = speedTabCategoryRepository;
+            speedTabManufacturerMapRepository = speedTabManufacturerRepository;
+            productManufacturerMapRepository = productManufacturerRepository;
             _cacheManager = cacheManager;
             _aclService = aclService;
             _storeMappingService = storeMappingService;

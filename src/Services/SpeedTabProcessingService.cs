@@ -22,11 +22,11 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services;
 
 public class SpeedTabProcessingService : ISpeedTabProcessingService
 {
-    private readonly IRepository<SpeedTabItem> _speedTabItemMaprepository;
-    private readonly IRepository<SpeedTabProduct> _speedTabProductmaprepository;
-    private readonly IRepository<SpeedTabCategory> _speedTabCategorymaprepository;
-    private readonly IRepository<SpeedTabManufacturer> _speedTabManufacturermaprepository;
-    private readonly IRepository<ProductManufacturer> _productManufacturerMaprepository;
+    private readonly IRepository<SpeedTabItem> _speedTabItemRepository;
+    private readonly IRepository<SpeedTabProduct> _speedTabProductRepository;
+    private readonly IRepository<SpeedTabCategory> _speedTabCategoryRepository;
+    private readonly IRepository<SpeedTabManufacturer> _speedTabManufacturerRepository;
+    private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
     private readonly IStaticCacheManager _cacheManager;
     private readonly IAclService _aclService;
     private readonly IStoreMappingService _storeMappingService;
@@ -43,13 +43,13 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
     private bool _showDebugInfo;
     private readonly ZENDATRALogger _zendatraLogger;
 
-    public SpeedTabProcessingService(IRepository<SpeedTabItem> speedTabItemMaprepository, IRepository<SpeedTabProduct> speedTabProductmaprepository, IRepository<SpeedTabCategory> speedTabCategorymaprepository, IRepository<SpeedTabManufacturer> speedTabManufacturermaprepository, IRepository<ProductManufacturer> productManufacturerMaprepository, IStaticCacheManager cacheManager, IAclService aclService, IStoreMappingService storeMappingService, ICustomerService customerService, IProductService productService, ICategoryService categoryService, ISpecificationAttributeService specificationAttributeService, ILocalizationService localizationService, IWorkContext workContext, IStoreContext storeContext, INopDataProvider dataProvider, CatalogSettings catalogSettings, SpeedTabSettings speedTabSettings, ZENDATRALogger zendatraLogger)
+    public SpeedTabProcessingService(IRepository<SpeedTabItem> speedTabItemRepository, IRepository<SpeedTabProduct> speedTabProductRepository, IRepository<SpeedTabCategory> speedTabCategoryRepository, IRepository<SpeedTabManufacturer> speedTabManufacturerRepository, IRepository<ProductManufacturer> productManufacturerRepository, IStaticCacheManager cacheManager, IAclService aclService, IStoreMappingService storeMappingService, ICustomerService customerService, IProductService productService, ICategoryService categoryService, ISpecificationAttributeService specificationAttributeService, ILocalizationService localizationService, IWorkContext workContext, IStoreContext storeContext, INopDataProvider dataProvider, CatalogSettings catalogSettings, SpeedTabSettings speedTabSettings, ZENDATRALogger zendatraLogger)
     {
-        _speedTabItemMaprepository = speedTabItemMaprepository;
-        _speedTabProductmaprepository = speedTabProductmaprepository;
-        _speedTabCategorymaprepository = speedTabCategorymaprepository;
-        _speedTabManufacturermaprepository = speedTabManufacturermaprepository;
-        _productManufacturerMaprepository = productManufacturerMaprepository;
+        _speedTabItemRepository = speedTabItemRepository;
+        _speedTabProductRepository = speedTabProductRepository;
+        _speedTabCategoryRepository = speedTabCategoryRepository;
+        _speedTabManufacturerRepository = speedTabManufacturerRepository;
+        _productManufacturerRepository = productManufacturerRepository;
         _cacheManager = cacheManager;
         _aclService = aclService;
         _storeMappingService = storeMappingService;
@@ -79,13 +79,11 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
 
     async Task<IList<SimpleTab>> GetSimpleTabByProductIdAsync(int productId, Store store, Language language, StringBuilder? sb)
     {
-        List<int> ids = new();
-        var currentSpeedTabProduct = _speedTabProductmaprepository.Table.Where(x => x.ProductId == productId).Select(x => x.SpeedTabItemId);
-        ids = await currentSpeedTabProduct.ToListAsync();
+        var ids = await _speedTabProductRepository.Table.Where(x => x.ProductId == productId).Select(x => x.SpeedTabItemId).ToListAsync();
 
         var hasCategoriesMapped = await _cacheManager.GetAsync(_cacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.SpeedTabCategoriesHasValues_CacheKey), () =>
         {
-            return _speedTabCategorymaprepository.Table.AnyAsync();
+            return _speedTabCategoryRepository.Table.AnyAsync();
         });
 
         if (hasCategoriesMapped)
@@ -103,28 +101,28 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
 
             if (categoryIds.Any())
             {
-                var ids2 = await _speedTabCategorymaprepository.Table.Where(x => categoryIds.Contains(x.CategoryId)).Select(x => x.SpeedTabItemId).ToListAsync();
-                ids.AddRange(ids2);
+                var categoryTabIds = await _speedTabCategoryRepository.Table.Where(x => categoryIds.Contains(x.CategoryId)).Select(x => x.SpeedTabItemId).ToListAsync();
+                ids.AddRange(categoryTabIds);
             }
         }
 
-        var hasMMappedManufacturers = await _cacheManager.GetAsync(_cacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.SpeedTabManufacturersHasValues_CacheKey), () =>
+        var hasMappedManufacturers = await _cacheManager.GetAsync(_cacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.SpeedTabManufacturersHasValues_CacheKey), () =>
         {
-            return _speedTabManufacturermaprepository.Table.AnyAsync();
+            return _speedTabManufacturerRepository.Table.AnyAsync();
         });
 
-        if (hasMMappedManufacturers)
+        if (hasMappedManufacturers)
         {
 
-            var ids2 = await (from m in _speedTabManufacturermaprepository.Table
-                              join pm in _productManufacturerMaprepository.Table on m.ManufacturerId equals pm.ManufacturerId
+            var manufacturerTabIds = await (from m in _speedTabManufacturerRepository.Table
+                              join pm in _productManufacturerRepository.Table on m.ManufacturerId equals pm.ManufacturerId
                               where pm.ProductId == productId
                               select m.SpeedTabItemId).Distinct().ToListAsync();
-            ids.AddRange(ids2);
+            ids.AddRange(manufacturerTabIds);
         }
         ids = ids.Distinct().ToList();
 
-        var query = _speedTabItemMaprepository.Table.Where(x => (ids.Contains(x.Id) ||
+        var query = _speedTabItemRepository.Table.Where(x => (ids.Contains(x.Id) ||
        x.ShowForAllProducts)
        && x.Published
        && !x.Deleted);
@@ -203,7 +201,7 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
                 speedTabs.Add(new SimpleTab
                 {
                     Id = -1,
-                    SystemName = string.Format("SpeedTabId_ProductDescription"),
+                    SystemName = "SpeedTabId_ProductDescription",
                     TabType = SpeedTabType.Description,
                     UseAjax = false,
                     Title = await _localizationService.GetResourceAsync("MelveVo.SpeedTab.Product.Description.TabHeader", language.Id),
@@ -218,7 +216,7 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
                 speedTabs.Add(new SimpleTab
                 {
                     Id = -2,
-                    SystemName = string.Format("SpeedTabId_ContactUs"),
+                    SystemName = "SpeedTabId_ContactUs",
                     TabType = SpeedTabType.ContactUs,
                     UseAjax = false,
                     Title = await _localizationService.GetResourceAsync("MelveVo.SpeedTab.ContactUs.TabHeader", language.Id),
@@ -233,7 +231,7 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
                 speedTabs.Add(new SimpleTab
                 {
                     Id = -3,
-                    SystemName = string.Format("SpeedTabId_ProductReviews"),
+                    SystemName = "SpeedTabId_ProductReviews",
                     TabType = SpeedTabType.ProductReviews,
                     UseAjax = true,
                     Title = await _localizationService.GetResourceAsync("MelveVo.SpeedTab.ProductReviews.TabHeader", language.Id),
@@ -247,7 +245,7 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
                 speedTabs.Add(new SimpleTab
                 {
                     Id = -4,
-                    SystemName = string.Format("SpeedTabId_ProductSpecifications"),
+                    SystemName = "SpeedTabId_ProductSpecifications",
                     TabType = SpeedTabType.ProductSpecifications,
                     UseAjax = false,
                     Title = await _localizationService.GetResourceAsync("MelveVo.SpeedTab.ProductSpecifications.TabHeader", language.Id),
@@ -261,7 +259,7 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
                 speedTabs.Add(new SimpleTab
                 {
                     Id = -5,
-                    SystemName = string.Format("SpeedTabId_RelatedProducts"),
+                    SystemName = "SpeedTabId_RelatedProducts",
                     TabType = SpeedTabType.RelatedProducts,
                     UseAjax = false,
                     Title = await _localizationService.GetResourceAsync("MelveVo.SpeedTab.RelatedProducts.TabHeader", language.Id),

@@ -15,24 +15,24 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
     {
         #region Fields
 
-        private readonly IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem> _speedTabItemMaprepository;
-        private readonly IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabProduct> _speedTabProductmaprepository;
-        private readonly IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabCategory> _speedTabCategorymaprepository;
-        private readonly IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabManufacturer> _speedTabManufacturermaprepository;
+        private readonly IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem> _speedTabItemRepository;
+        private readonly IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabProduct> _speedTabProductRepository;
+        private readonly IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabCategory> _speedTabCategoryRepository;
+        private readonly IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabManufacturer> _speedTabManufacturerRepository;
 
         #endregion
 
         #region Ctor
 
-        public SpeedTabService(IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem> speedTabItemMaprepository,
-            IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabProduct> speedTabProductmaprepository,
-            IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabCategory> speedTabCategorymaprepository,
-            IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabManufacturer> speedTabManufacturermaprepository)
+        public SpeedTabService(IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabItem> speedTabItemRepository,
+            IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabProduct> speedTabProductRepository,
+            IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabCategory> speedTabCategoryRepository,
+            IRepository<MelveVo.Plugin.Misc.SpeedTab.Domain.SpeedTabManufacturer> speedTabManufacturerRepository)
         {
-            _speedTabItemMaprepository = speedTabItemMaprepository;
-            _speedTabProductmaprepository = speedTabProductmaprepository;
-            _speedTabCategorymaprepository = speedTabCategorymaprepository;
-            _speedTabManufacturermaprepository = speedTabManufacturermaprepository;
+            _speedTabItemRepository = speedTabItemRepository;
+            _speedTabProductRepository = speedTabProductRepository;
+            _speedTabCategoryRepository = speedTabCategoryRepository;
+            _speedTabManufacturerRepository = speedTabManufacturerRepository;
         }
 
         #endregion
@@ -50,7 +50,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             int pageSize = int.MaxValue - 1, bool showHidden = false)
         {
             if (pageSize == int.MaxValue) pageSize = int.MaxValue - 1;
-            var query = _speedTabItemMaprepository.Table;
+            var query = _speedTabItemRepository.Table;
             if (!string.IsNullOrWhiteSpace(name))
                 query = query.Where(s => s.Name.Contains(name));
             if (!string.IsNullOrWhiteSpace(adminComment))
@@ -61,21 +61,21 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             query = query.Where(s => !s.Deleted);
             if (productId > 0)
             {
-                var speedTabProductQuery = from sprd in _speedTabProductmaprepository.Table
+                var speedTabProductQuery = from sprd in _speedTabProductRepository.Table
                                   where sprd.ProductId == productId
                                   select sprd;
                 query = query.Where(s => speedTabProductQuery.Any(sprd => sprd.SpeedTabItemId == s.Id));
             }
             if (categoryId > 0)
             {
-                var speedTabCategoryQuery = from scat in _speedTabCategorymaprepository.Table
+                var speedTabCategoryQuery = from scat in _speedTabCategoryRepository.Table
                                         where scat.CategoryId == categoryId
                                         select scat;
                 query = query.Where(s => speedTabCategoryQuery.Any(scat => scat.SpeedTabItemId == s.Id));
             }
             if (manufacturerId > 0)
             {
-                var speedTabManufacturerQuery = from smfg in _speedTabManufacturermaprepository.Table
+                var speedTabManufacturerQuery = from smfg in _speedTabManufacturerRepository.Table
                                           where smfg.ManufacturerId == manufacturerId
                                           select smfg;
                 query = query.Where(s => speedTabManufacturerQuery.Any(smfg => smfg.SpeedTabItemId == s.Id));
@@ -93,7 +93,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabItem == null)
                 throw new ArgumentNullException(nameof(speedTabItem));
-            await _speedTabItemMaprepository.InsertAsync(speedTabItem);
+            await _speedTabItemRepository.InsertAsync(speedTabItem);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabItemId == 0)
                 return null;
-            return await _speedTabItemMaprepository.GetByIdAsync(speedTabItemId);
+            return await _speedTabItemRepository.GetByIdAsync(speedTabItemId);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabItem == null)
                 throw new ArgumentNullException(nameof(speedTabItem));
-            await _speedTabItemMaprepository.UpdateAsync(speedTabItem);
+            await _speedTabItemRepository.UpdateAsync(speedTabItem);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabItem == null)
                 throw new ArgumentNullException(nameof(speedTabItem));
-            await _speedTabItemMaprepository.DeleteAsync(speedTabItem);
+            await _speedTabItemRepository.DeleteAsync(speedTabItem);
         }
 
         #endregion
@@ -137,15 +137,15 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         /// <summary>
         /// Gets Speed Tab Products by Speed Tab Item identifier
         /// </summary>
-        /// <param name="speedTabProductId">Speed Tab Item identifier</param>
+        /// <param name="speedTabItemId">Speed Tab Item identifier</param>
         /// <param name="pageIndex">Page index</param>
         /// <param name="pageSize">Page size</param>
         /// <returns>Speed Tab Products</returns>
-        public virtual async Task<IPagedList<SpeedTabProduct>> GetSpeedTabProductsBySpeedTabItemIdAsync(int speedTabProductId, int pageIndex, int pageSize)
+        public virtual async Task<IPagedList<SpeedTabProduct>> GetSpeedTabProductsBySpeedTabItemIdAsync(int speedTabItemId, int pageIndex, int pageSize)
         {
-            return await _speedTabProductmaprepository.GetAllPagedAsync(query =>
+            return await _speedTabProductRepository.GetAllPagedAsync(query =>
             {
-                return query.Where(sprd => sprd.SpeedTabItemId == speedTabProductId);
+                return query.Where(sprd => sprd.SpeedTabItemId == speedTabItemId);
             }, pageIndex, pageSize);
         }
 
@@ -158,7 +158,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabProductId == 0)
                 return null;
-            return await _speedTabProductmaprepository.GetByIdAsync(speedTabProductId);
+            return await _speedTabProductRepository.GetByIdAsync(speedTabProductId);
         }
 
         /// <summary>
@@ -170,10 +170,10 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             if (speedTabProduct == null)
                 throw new ArgumentNullException(nameof(speedTabProduct));
             var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabProduct.SpeedTabItemId);
-            await _speedTabProductmaprepository.DeleteAsync(speedTabProduct);
+            await _speedTabProductRepository.DeleteAsync(speedTabProduct);
             if (speedTabItem.HasProducts)
             {
-                if (!(await _speedTabProductmaprepository.Table.AnyAsync(s => s.SpeedTabItemId == speedTabItem.Id)))
+                if (!(await _speedTabProductRepository.Table.AnyAsync(s => s.SpeedTabItemId == speedTabItem.Id)))
                 {
                     speedTabItem.HasProducts = false;
                     await UpdateSpeedTabItemAsync(speedTabItem);
@@ -190,7 +190,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             if (speedTabProduct == null)
                 throw new ArgumentNullException(nameof(speedTabProduct));
             var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabProduct.SpeedTabItemId);
-            await _speedTabProductmaprepository.InsertAsync(speedTabProduct);
+            await _speedTabProductRepository.InsertAsync(speedTabProduct);
             if (speedTabItem.HasProducts) return;
             speedTabItem.HasProducts = true;
             await UpdateSpeedTabItemAsync(speedTabItem);
@@ -204,7 +204,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabProduct == null)
                 throw new ArgumentNullException(nameof(speedTabProduct));
-            await _speedTabProductmaprepository.UpdateAsync(speedTabProduct);
+            await _speedTabProductRepository.UpdateAsync(speedTabProduct);
         }
 
         #endregion
@@ -214,15 +214,15 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         /// <summary>
         /// Gets Speed Tab Categories by Speed Tab Item identifier
         /// </summary>
-        /// <param name="speedTabCategoryId">Speed Tab Item identifier</param>
+        /// <param name="speedTabItemId">Speed Tab Item identifier</param>
         /// <returns>Speed Tab Categories</returns>
-        public virtual async Task<IList<SpeedTabCategory>> GetSpeedTabCategoriesBySpeedTabItemIdAsync(int speedTabCategoryId)
+        public virtual async Task<IList<SpeedTabCategory>> GetSpeedTabCategoriesBySpeedTabItemIdAsync(int speedTabItemId)
         {
-            if (speedTabCategoryId == 0)
+            if (speedTabItemId == 0)
                 return new List<SpeedTabCategory>();
 
-            return await _speedTabCategorymaprepository.Table
-                              .Where(w => w.SpeedTabItemId == speedTabCategoryId).ToListAsync();
+            return await _speedTabCategoryRepository.Table
+                              .Where(w => w.SpeedTabItemId == speedTabItemId).ToListAsync();
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabCategoryId == 0)
                 return null;
-            return await _speedTabCategorymaprepository.GetByIdAsync(speedTabCategoryId);
+            return await _speedTabCategoryRepository.GetByIdAsync(speedTabCategoryId);
         }
 
         /// <summary>
@@ -246,10 +246,10 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             if (speedTabCategory == null)
                 throw new ArgumentNullException(nameof(speedTabCategory));
             var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabCategory.SpeedTabItemId);
-            await _speedTabCategorymaprepository.DeleteAsync(speedTabCategory);
+            await _speedTabCategoryRepository.DeleteAsync(speedTabCategory);
             if (speedTabItem.HasCategories)
             {
-                if (!(await _speedTabCategorymaprepository.Table.AnyAsync(s => s.SpeedTabItemId == speedTabItem.Id)))
+                if (!(await _speedTabCategoryRepository.Table.AnyAsync(s => s.SpeedTabItemId == speedTabItem.Id)))
                 {
                     speedTabItem.HasCategories = false;
                     await UpdateSpeedTabItemAsync(speedTabItem);
@@ -266,7 +266,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             if (speedTabCategory == null)
                 throw new ArgumentNullException(nameof(speedTabCategory));
             var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabCategory.SpeedTabItemId);
-            await _speedTabCategorymaprepository.InsertAsync(speedTabCategory);
+            await _speedTabCategoryRepository.InsertAsync(speedTabCategory);
             if (speedTabItem.HasCategories) return;
             speedTabItem.HasCategories = true;
             await UpdateSpeedTabItemAsync(speedTabItem);
@@ -280,7 +280,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabCategory == null)
                 throw new ArgumentNullException(nameof(speedTabCategory));
-            await _speedTabCategorymaprepository.UpdateAsync(speedTabCategory);
+            await _speedTabCategoryRepository.UpdateAsync(speedTabCategory);
         }
 
         #endregion
@@ -290,15 +290,15 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         /// <summary>
         /// Gets Speed Tab Manufacturers by Speed Tab Item identifier
         /// </summary>
-        /// <param name="speedTabManufacturerId">Speed Tab Item identifier</param>
+        /// <param name="speedTabItemId">Speed Tab Item identifier</param>
         /// <returns>Speed Tab Manufacturers</returns>
-        public virtual async Task<IList<SpeedTabManufacturer>> GetSpeedTabManufacturersBySpeedTabItemIdAsync(int speedTabManufacturerId)
+        public virtual async Task<IList<SpeedTabManufacturer>> GetSpeedTabManufacturersBySpeedTabItemIdAsync(int speedTabItemId)
         {
-            if (speedTabManufacturerId == 0)
+            if (speedTabItemId == 0)
                 return new List<SpeedTabManufacturer>();
 
-            return await _speedTabManufacturermaprepository.Table
-                              .Where(w => w.SpeedTabItemId == speedTabManufacturerId).ToListAsync();
+            return await _speedTabManufacturerRepository.Table
+                              .Where(w => w.SpeedTabItemId == speedTabItemId).ToListAsync();
         }
 
         /// <summary>
@@ -310,7 +310,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabManufacturerId == 0)
                 return null;
-            return await _speedTabManufacturermaprepository.GetByIdAsync(speedTabManufacturerId);
+            return await _speedTabManufacturerRepository.GetByIdAsync(speedTabManufacturerId);
         }
 
         /// <summary>
@@ -322,10 +322,10 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             if (speedTabManufacturer == null)
                 throw new ArgumentNullException(nameof(speedTabManufacturer));
             var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabManufacturer.SpeedTabItemId);
-            await _speedTabManufacturermaprepository.DeleteAsync(speedTabManufacturer);
+            await _speedTabManufacturerRepository.DeleteAsync(speedTabManufacturer);
             if (speedTabItem.HasManufacturers)
             {
-                if (!(await _speedTabManufacturermaprepository.Table.AnyAsync(s => s.SpeedTabItemId == speedTabItem.Id)))
+                if (!(await _speedTabManufacturerRepository.Table.AnyAsync(s => s.SpeedTabItemId == speedTabItem.Id)))
                 {
                     speedTabItem.HasManufacturers = false;
                     await UpdateSpeedTabItemAsync(speedTabItem);
@@ -342,7 +342,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
             if (speedTabManufacturer == null)
                 throw new ArgumentNullException(nameof(speedTabManufacturer));
             var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabManufacturer.SpeedTabItemId);
-            await _speedTabManufacturermaprepository.InsertAsync(speedTabManufacturer);
+            await _speedTabManufacturerRepository.InsertAsync(speedTabManufacturer);
             if (speedTabItem.HasManufacturers) return;
             speedTabItem.HasManufacturers = true;
             await UpdateSpeedTabItemAsync(speedTabItem);
@@ -356,7 +356,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Services
         {
             if (speedTabManufacturer == null)
                 throw new ArgumentNullException(nameof(speedTabManufacturer));
-            await _speedTabManufacturermaprepository.UpdateAsync(speedTabManufacturer);
+            await _speedTabManufacturerRepository.UpdateAsync(speedTabManufacturer);
         }
         #endregion
         #endregion

@@ -12,23 +12,23 @@ public class SpeedTabService : ISpeedTabService
 {
     #region Fields
 
-    private readonly IRepository<SpeedTabItem> _speedTabItemMaprepository;
-    private readonly IRepository<SpeedTabProduct> _speedTabProductmaprepository;
-    private readonly IRepository<SpeedTabCategory> _speedTabCategorymaprepository;
-    private readonly IRepository<SpeedTabManufacturer> _speedTabManufacturermaprepository;
+    private readonly IRepository<SpeedTabItem> _speedTabItemRepository;
+    private readonly IRepository<SpeedTabProduct> _speedTabProductRepository;
+    private readonly IRepository<SpeedTabCategory> _speedTabCategoryRepository;
+    private readonly IRepository<SpeedTabManufacturer> _speedTabManufacturerRepository;
 
     #endregion
     #region Ctor
 
-    public SpeedTabService(IRepository<SpeedTabItem> speedTabItemMaprepository,
-        IRepository<SpeedTabProduct> speedTabProductmaprepository,
-        IRepository<SpeedTabCategory> speedTabCategorymaprepository,
-        IRepository<SpeedTabManufacturer> speedTabManufacturermaprepository)
+    public SpeedTabService(IRepository<SpeedTabItem> speedTabItemRepository,
+        IRepository<SpeedTabProduct> speedTabProductRepository,
+        IRepository<SpeedTabCategory> speedTabCategoryRepository,
+        IRepository<SpeedTabManufacturer> speedTabManufacturerRepository)
     {
-        _speedTabItemMaprepository = speedTabItemMaprepository;
-        _speedTabProductmaprepository = speedTabProductmaprepository;
-        _speedTabCategorymaprepository = speedTabCategorymaprepository;
-        _speedTabManufacturermaprepository = speedTabManufacturermaprepository;
+        _speedTabItemRepository = speedTabItemRepository;
+        _speedTabProductRepository = speedTabProductRepository;
+        _speedTabCategoryRepository = speedTabCategoryRepository;
+        _speedTabManufacturerRepository = speedTabManufacturerRepository;
     }
 
     #endregion
@@ -59,7 +59,7 @@ public class SpeedTabService : ISpeedTabService
         if (pageSize == int.MaxValue)
             pageSize = int.MaxValue - 1;
 
-        var speedTabItems = _speedTabItemMaprepository.Table;
+        var speedTabItems = _speedTabItemRepository.Table;
 
         if (!string.IsNullOrWhiteSpace(name))
             speedTabItems = speedTabItems.Where(speedTabItem =>
@@ -78,7 +78,7 @@ public class SpeedTabService : ISpeedTabService
 
         if (productId > 0)
         {
-            var speedTabProductQuery = _speedTabProductmaprepository.Table
+            var speedTabProductQuery = _speedTabProductRepository.Table
                 .Where(speedTabProduct => speedTabProduct.ProductId == productId);
 
             speedTabItems = speedTabItems.Where(speedTabItem =>
@@ -88,7 +88,7 @@ public class SpeedTabService : ISpeedTabService
 
         if (categoryId > 0)
         {
-            var speedTabCategoryQuery = _speedTabCategorymaprepository.Table
+            var speedTabCategoryQuery = _speedTabCategoryRepository.Table
                 .Where(speedTabCategory => speedTabCategory.CategoryId == categoryId);
 
             speedTabItems = speedTabItems.Where(speedTabItem =>
@@ -98,7 +98,7 @@ public class SpeedTabService : ISpeedTabService
 
         if (manufacturerId > 0)
         {
-            var speedTabManufacturerQuery = _speedTabManufacturermaprepository.Table
+            var speedTabManufacturerQuery = _speedTabManufacturerRepository.Table
                 .Where(speedTabManufacturer => speedTabManufacturer.ManufacturerId == manufacturerId);
 
             speedTabItems = speedTabItems.Where(speedTabItem =>
@@ -119,7 +119,7 @@ public class SpeedTabService : ISpeedTabService
         if (speedTabItem is null)
             throw new ArgumentNullException(nameof(speedTabItem));
 
-        await _speedTabItemMaprepository.InsertAsync(speedTabItem);
+        await _speedTabItemRepository.InsertAsync(speedTabItem);
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public class SpeedTabService : ISpeedTabService
         if (speedTabItemId == 0)
             return null;
 
-        return await _speedTabItemMaprepository.GetByIdAsync(speedTabItemId);
+        return await _speedTabItemRepository.GetByIdAsync(speedTabItemId);
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ public class SpeedTabService : ISpeedTabService
         if(speedTabItem is null)
             throw new ArgumentNullException(nameof(speedTabItem));
 
-        await _speedTabItemMaprepository.UpdateAsync(speedTabItem);
+        await _speedTabItemRepository.UpdateAsync(speedTabItem);
     }
 
     /// <summary>
@@ -156,7 +156,7 @@ public class SpeedTabService : ISpeedTabService
         if (speedTabItem is null)
             throw new ArgumentNullException(nameof(speedTabItem));
 
-        await _speedTabItemMaprepository.DeleteAsync(speedTabItem);
+        await _speedTabItemRepository.DeleteAsync(speedTabItem);
     }
     #endregion
 
@@ -164,15 +164,15 @@ public class SpeedTabService : ISpeedTabService
     /// <summary>
     /// Gets a speed tab product map by speed tab item identifier
     /// </summary>
-    /// <param name="speedTabProductId">Speed tab item record identifier</param>
+    /// <param name="speedTabItemId">Speed tab item record identifier</param>
     /// <param name="pageIndex">Page index</param>
     /// <param name="pageSize">Page size</param>
     /// <returns>A task containing the speed tab product map</returns>
-    public virtual async Task<IPagedList<SpeedTabProduct>> GetSpeedTabProductsBySpeedTabItemIdAsync(int speedTabProductId, int pageIndex, int pageSize)
+    public virtual async Task<IPagedList<SpeedTabProduct>> GetSpeedTabProductsBySpeedTabItemIdAsync(int speedTabItemId, int pageIndex, int pageSize)
     {
-        return await _speedTabProductmaprepository.GetAllPagedAsync(query =>
+        return await _speedTabProductRepository.GetAllPagedAsync(query =>
         {
-            return query.Where(speedTabProduct => speedTabProduct.SpeedTabItemId == speedTabProductId);
+            return query.Where(speedTabProduct => speedTabProduct.SpeedTabItemId == speedTabItemId);
         }, pageIndex, pageSize);
     }
 
@@ -186,7 +186,7 @@ public class SpeedTabService : ISpeedTabService
         if (speedTabProductId == 0)
             return null;
 
-        return await _speedTabProductmaprepository.GetByIdAsync(speedTabProductId);
+        return await _speedTabProductRepository.GetByIdAsync(speedTabProductId);
     }
 
     /// <summary>
@@ -200,11 +200,11 @@ public class SpeedTabService : ISpeedTabService
 
         var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabProduct.SpeedTabItemId);
 
-        await _speedTabProductmaprepository.DeleteAsync(speedTabProduct);
+        await _speedTabProductRepository.DeleteAsync(speedTabProduct);
 
         if (speedTabItem.HasProducts)
         {
-            var speedTabProductQuery = _speedTabProductmaprepository.Table
+            var speedTabProductQuery = _speedTabProductRepository.Table
                 .Where(speedTabProduct => speedTabProduct.SpeedTabItemId == speedTabItem.Id);
 
             if (!await speedTabProductQuery.AnyAsync())
@@ -227,7 +227,7 @@ public class SpeedTabService : ISpeedTabService
 
         var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabProduct.SpeedTabItemId);
 
-        await _speedTabProductmaprepository.InsertAsync(speedTabProduct);
+        await _speedTabProductRepository.InsertAsync(speedTabProduct);
 
         if (!speedTabItem.HasProducts)
         {
@@ -249,7 +249,7 @@ public class SpeedTabService : ISpeedTabService
         if (!speedTabProducts.Any())
             return;
 
-        await _speedTabProductmaprepository.InsertAsync(speedTabProducts);
+        await _speedTabProductRepository.InsertAsync(speedTabProducts);
 
         foreach (var speedTabItemId in speedTabProducts.Select(speedTabProduct => speedTabProduct.SpeedTabItemId).Distinct())
         {
@@ -276,7 +276,7 @@ public class SpeedTabService : ISpeedTabService
         if (!speedTabProducts.Any())
             return;
 
-        await _speedTabProductmaprepository.DeleteAsync(speedTabProducts);
+        await _speedTabProductRepository.DeleteAsync(speedTabProducts);
 
         foreach (var speedTabItemId in speedTabProducts.Select(speedTabProduct => speedTabProduct.SpeedTabItemId).Distinct())
         {
@@ -284,7 +284,7 @@ public class SpeedTabService : ISpeedTabService
 
             if (speedTabItem is not null && speedTabItem.HasProducts)
             {
-                var speedTabProductQuery = _speedTabProductmaprepository.Table
+                var speedTabProductQuery = _speedTabProductRepository.Table
                     .Where(speedTabProduct => speedTabProduct.SpeedTabItemId == speedTabItem.Id);
 
                 if (!await speedTabProductQuery.AnyAsync())
@@ -306,7 +306,7 @@ public class SpeedTabService : ISpeedTabService
         if (speedTabProduct is null)
             throw new ArgumentNullException(nameof(speedTabProduct));
 
-        await _speedTabProductmaprepository.UpdateAsync(speedTabProduct);
+        await _speedTabProductRepository.UpdateAsync(speedTabProduct);
     }
     #endregion
 
@@ -315,14 +315,14 @@ public class SpeedTabService : ISpeedTabService
     /// <summary>
     /// Gets a speed tab category map by speed tab item identifier
     /// </summary>
-    /// <param name="speedTabCategoryId">Speed tab item record identifier</param>
+    /// <param name="speedTabItemId">Speed tab item record identifier</param>
     /// <returns>A task containing the speed tab category map</returns>
-    public virtual async Task<IList<SpeedTabCategory>> GetSpeedTabCategoriesBySpeedTabItemIdAsync(int speedTabCategoryId)
+    public virtual async Task<IList<SpeedTabCategory>> GetSpeedTabCategoriesBySpeedTabItemIdAsync(int speedTabItemId)
     {
-        if (speedTabCategoryId == 0)
+        if (speedTabItemId == 0)
             return [];
 
-        return await _speedTabCategorymaprepository.Table.Where(speedTabCategory => speedTabCategory.SpeedTabItemId == speedTabCategoryId).ToListAsync();
+        return await _speedTabCategoryRepository.Table.Where(speedTabCategory => speedTabCategory.SpeedTabItemId == speedTabItemId).ToListAsync();
     }
 
     /// <summary>
@@ -335,7 +335,7 @@ public class SpeedTabService : ISpeedTabService
         if (speedTabCategoryId == 0)
             return null;
 
-        return await _speedTabCategorymaprepository.GetByIdAsync(speedTabCategoryId);
+        return await _speedTabCategoryRepository.GetByIdAsync(speedTabCategoryId);
     }
 
     /// <summary>
@@ -349,11 +349,11 @@ public class SpeedTabService : ISpeedTabService
 
         var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabCategory.SpeedTabItemId);
 
-        await _speedTabCategorymaprepository.DeleteAsync(speedTabCategory);
+        await _speedTabCategoryRepository.DeleteAsync(speedTabCategory);
 
         if (speedTabItem.HasCategories)
         {
-            var speedTabCategoryQuery = _speedTabCategorymaprepository.Table
+            var speedTabCategoryQuery = _speedTabCategoryRepository.Table
                 .Where(speedTabCategory => speedTabCategory.SpeedTabItemId == speedTabItem.Id);
 
             if (!await speedTabCategoryQuery.AnyAsync())
@@ -376,7 +376,7 @@ public class SpeedTabService : ISpeedTabService
 
         var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabCategory.SpeedTabItemId);
 
-        await _speedTabCategorymaprepository.InsertAsync(speedTabCategory);
+        await _speedTabCategoryRepository.InsertAsync(speedTabCategory);
 
         if (!speedTabItem.HasCategories)
         {
@@ -395,7 +395,7 @@ public class SpeedTabService : ISpeedTabService
         if (speedTabCategory is null)
             throw new ArgumentNullException(nameof(speedTabCategory));
 
-        await _speedTabCategorymaprepository.UpdateAsync(speedTabCategory);
+        await _speedTabCategoryRepository.UpdateAsync(speedTabCategory);
     }
     #endregion
 
@@ -404,14 +404,14 @@ public class SpeedTabService : ISpeedTabService
     /// <summary>
     /// Gets a speed tab manufacturer map by speed tab item identifier
     /// </summary>
-    /// <param name="speedTabManufacturerId">Speed tab item record identifier</param>
+    /// <param name="speedTabItemId">Speed tab item record identifier</param>
     /// <returns>A task containing the speed tab manufacturer map</returns>
-    public virtual async Task<IList<SpeedTabManufacturer>> GetSpeedTabManufacturersBySpeedTabItemIdAsync(int speedTabManufacturerId)
+    public virtual async Task<IList<SpeedTabManufacturer>> GetSpeedTabManufacturersBySpeedTabItemIdAsync(int speedTabItemId)
     {
-        if (speedTabManufacturerId == 0)
+        if (speedTabItemId == 0)
             return [];
 
-        return await _speedTabManufacturermaprepository.Table.Where(speedTabManufacturer => speedTabManufacturer.SpeedTabItemId == speedTabManufacturerId).ToListAsync();
+        return await _speedTabManufacturerRepository.Table.Where(speedTabManufacturer => speedTabManufacturer.SpeedTabItemId == speedTabItemId).ToListAsync();
     }
 
     /// <summary>
@@ -424,7 +424,7 @@ public class SpeedTabService : ISpeedTabService
         if (speedTabManufacturerId == 0)
             return null;
 
-        return await _speedTabManufacturermaprepository.GetByIdAsync(speedTabManufacturerId);
+        return await _speedTabManufacturerRepository.GetByIdAsync(speedTabManufacturerId);
     }
 
     /// <summary>
@@ -438,11 +438,11 @@ public class SpeedTabService : ISpeedTabService
 
         var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabManufacturer.SpeedTabItemId);
 
-        await _speedTabManufacturermaprepository.DeleteAsync(speedTabManufacturer);
+        await _speedTabManufacturerRepository.DeleteAsync(speedTabManufacturer);
 
         if (speedTabItem.HasManufacturers)
         {
-            var speedTabManufacturerQuery = _speedTabManufacturermaprepository.Table
+            var speedTabManufacturerQuery = _speedTabManufacturerRepository.Table
                 .Where(speedTabManufacturer => speedTabManufacturer.SpeedTabItemId == speedTabItem.Id);
 
             if (!await speedTabManufacturerQuery.AnyAsync())
@@ -465,7 +465,7 @@ public class SpeedTabService : ISpeedTabService
 
         var speedTabItem = await GetSpeedTabItemByIdAsync(speedTabManufacturer.SpeedTabItemId);
 
-        await _speedTabManufacturermaprepository.InsertAsync(speedTabManufacturer);
+        await _speedTabManufacturerRepository.InsertAsync(speedTabManufacturer);
 
         if (!speedTabItem.HasManufacturers)
         {
@@ -484,7 +484,7 @@ public class SpeedTabService : ISpeedTabService
         if(speedTabManufacturer is null)
             throw new ArgumentNullException(nameof(speedTabManufacturer));
 
-        await _speedTabManufacturermaprepository.UpdateAsync(speedTabManufacturer);
+        await _speedTabManufacturerRepository.UpdateAsync(speedTabManufacturer);
     }
     #endregion
 
