@@ -47,37 +47,37 @@ namespace MelveVo.Plugin.Misc.SpeedTab
             }
 
             
-            var ItemType = "";
-            var ItemId = 0;
+            var itemType = "";
+            var itemId = 0;
             if (tabStripName.Equals("product-edit"))
             {
                 if (eventMessage.Helper.ViewData.Model is ProductModel product)
                 {
-                    ItemType = "Product";
-                    ItemId = product.Id;
+                    itemType = "Product";
+                    itemId = product.Id;
                 }
             }
             else if (tabStripName.Equals("category-edit"))
             {
                 if (eventMessage.Helper.ViewData.Model is CategoryModel category)
                 {
-                    ItemType = "Category";
-                    ItemId = category.Id;
+                    itemType = "Category";
+                    itemId = category.Id;
                 }
             }
             else if (tabStripName.Equals("manufacturer-edit"))
             {
                 if (eventMessage.Helper.ViewData.Model is ManufacturerModel manufacturer)
                 {
-                    ItemType = "Manufacturer";
-                    ItemId = manufacturer.Id;
+                    itemType = "Manufacturer";
+                    itemId = manufacturer.Id;
                 }
             }
 
-            if (ItemId == 0) return;
+            if (itemId == 0) return;
 
             var item = await EngineContext.Current.Resolve<ILocalizationService>().GetResourceAsync("Hooks.ItemId");
-            var url = string.Format("{0}/Edit/{1}", ItemType, ItemId);
+            var url = string.Format("{0}/Edit/{1}", itemType, itemId);
             var plugin = "MelveVo.Plugin.Misc.SpeedTab";
             var onclick = string.Format("SpeedTabLink('{0}','{1}', '{2}');", plugin, url, item);
             var href = string.Format("javascript:{0}", plugin);

@@ -306,8 +306,8 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Controllers;
                 ModelState.AddModelError(string.Empty, await _localizationService.GetResourceAsync("ZENDATRA.SpeedTab.ProductContact.InvalidProductId"));
             }
 
-            var attributeXml = await ParseContactFormAttributesAsync(form);
-            attributeXml.Where(x => !string.IsNullOrEmpty(x.error)).ToList().ForEach(y => ModelState.AddModelError(string.Empty, y.error));
+            var contactFormAttributes = await ParseContactFormAttributesAsync(form);
+            contactFormAttributes.Where(x => !string.IsNullOrEmpty(x.error)).ToList().ForEach(y => ModelState.AddModelError(string.Empty, y.error));
 
             if (ModelState.IsValid)
             {
@@ -347,7 +347,7 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Controllers;
                     sb.Append(string.Format("<tr><td>{0}</td><td>{1}</td></tr>", await _localizationService.GetResourceAsync("Plugins.MelveVo.WareHouse.AttributeName.ManufacturerPartNumber"), WebUtility.HtmlEncode(product.ManufacturerPartNumber)));
 
                 //attributes
-                foreach (var attribute in attributeXml.Where(x => !string.IsNullOrWhiteSpace(x.value)))
+                foreach (var attribute in contactFormAttributes.Where(x => !string.IsNullOrWhiteSpace(x.value)))
                     sb.Append(string.Format("<tr><td>{0}</td><td>{1}</td></tr>", WebUtility.HtmlEncode(attribute.name), _htmlFormatter.FormatText(attribute.value)));
 
                 body = string.Format("<table>{0}</table>{1}", sb.ToString(), body);
@@ -508,16 +508,15 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Controllers;
             if (product is null || product.Deleted || !product.Published || !product.AllowCustomerReviews)
                 return new EmptyResult();
 
-            var model = new ProductReviewsModel();
-            model = await _productModelFactory.PrepareProductReviewsModelAsync(product);
+            var model = await _productModelFactory.PrepareProductReviewsModelAsync(product);
 
             await ValidateProductReviewAvailabilityAsync(product);
 
             //default value
             model.AddProductReview.Rating = _catalogSettings.DefaultProductRatingValue;
 
-            var ViewPath = await ResolveViewPathHelper.GetThemesPathAsync("ProductReviews.cshtml");
-            return View(ViewPath, model);
+            var viewPath = await ResolveViewPathHelper.GetThemesPathAsync("ProductReviews.cshtml");
+            return View(viewPath, model);
 
         }
         #endregion
