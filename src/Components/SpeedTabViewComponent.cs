@@ -64,10 +64,10 @@ public class SpeedTabViewComponent(IProductTabModelFactory productTabModelFactor
             var productId = 0;
             if (additionalData != null)
             {
-                if (additionalData is int)
-                    productId = (int)additionalData;
-                if (additionalData is ProductDetailsModel)
-                    productId = ((ProductDetailsModel)additionalData).Id;
+                if (additionalData is int id)
+                    productId = id;
+                if (additionalData is ProductDetailsModel productDetailsModel)
+                    productId = productDetailsModel.Id;
             }
 
             if (productId == 0)

@@ -14,14 +14,14 @@ namespace MelveVo.Plugin.Misc.SpeedTab.Extensions
     {
         public static async Task UninstallPermissionsAsync(this IPermissionService permissionService, IPermissionProvider permissionProvider)
         {
-            IEnumerable<PermissionRecord>? permissionRecords = permissionProvider.GetPermissions()!;
+            var permissionRecords = permissionProvider.GetPermissions();
             foreach (var permission in permissionRecords)
             {
-                var permissionRecord = EngineContext.Current.Resolve<IRepository<PermissionRecord>>()!.Table.Where(r => r.SystemName == permission.SystemName).OrderBy(r => r.Id).FirstOrDefault();
+                var permissionRecord = EngineContext.Current.Resolve<IRepository<PermissionRecord>>().Table.Where(r => r.SystemName == permission.SystemName).OrderBy(r => r.Id).FirstOrDefault();
                 if (permissionRecord != null)
                 {
-                    await EngineContext.Current.Resolve<IRepository<PermissionRecord>>()!.DeleteAsync(permissionRecord);
-                    await EngineContext.Current.Resolve<ILocalizationService>()!.DeleteLocalizedPermissionNameAsync(permissionRecord);
+                    await EngineContext.Current.Resolve<IRepository<PermissionRecord>>().DeleteAsync(permissionRecord);
+                    await EngineContext.Current.Resolve<ILocalizationService>().DeleteLocalizedPermissionNameAsync(permissionRecord);
                 }
             }
         }

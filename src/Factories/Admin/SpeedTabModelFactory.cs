@@ -226,9 +226,7 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
 
             //prepare manufacturers
             var manufacturers = await _manufacturerService.GetAllManufacturersAsync(showHidden: true);
-            var numberOfManufacturers = manufacturers.Count;
-
-            model.NumberOfAvailableManufacturers = numberOfManufacturers;
+            model.NumberOfAvailableManufacturers = manufacturers.Count;
             foreach (var m in manufacturers)
             {
                 model.AvailableManufacturers.Add(new()
@@ -265,7 +263,7 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
                 if (speedTabItem.SubjectToAcl)
                 {
                     var roles = await _aclService.GetAclRecordsAsync(speedTabItem);
-                    if (roles.Count() > 0)
+                    if (roles.Count > 0)
                     {
                         for (var i = 0; i < roles.Count; i++)
                         {
@@ -282,8 +280,7 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
 
             if (string.IsNullOrWhiteSpace(commaSeparatedStores))
             {
-                var allStores = await _localizationService.GetResourceAsync("Plugins.ZENDATRA.SpeedTab.Tabitem.Store.All");
-                commaSeparatedStores = allStores;
+                commaSeparatedStores = await _localizationService.GetResourceAsync("Plugins.ZENDATRA.SpeedTab.Tabitem.Store.All");
             }
 
             StringBuilder description = new StringBuilder();
@@ -329,7 +326,7 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
             return speedTabProducts.SelectAwait(async x =>
             {
                 var product = await _productService.GetProductByIdAsync(x.ProductId);
-                var prodModel = new SpeedTabProductModel()
+                return new SpeedTabProductModel()
                 {
                     Id = x.Id,
                     SpeedTabItemId = x.SpeedTabItemId,
@@ -337,8 +334,6 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
                     ProductName = product?.Name ?? "(Unknown Product)",
                     Published = product?.Published ?? false
                 };
-
-                return prodModel;
             });
         });
 
@@ -364,7 +359,7 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
             return speedTabCategories.SelectAwait(async x =>
             {
                 var category = await _categoryService.GetCategoryByIdAsync(x.CategoryId);
-                var catModel = new SpeedTabCategoryModel()
+                return new SpeedTabCategoryModel()
                 {
                     Id = x.Id,
                     SpeedTabItemId = x.SpeedTabItemId,
@@ -372,8 +367,6 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
                     Category = category != null ? await _categoryService.GetFormattedBreadCrumbAsync(category) : "(unknown category)",
                     Published = category?.Published ?? false
                 };
-
-                return catModel;
             });
         });
 
@@ -399,7 +392,7 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
             return speedTabManufacturers.SelectAwait(async x =>
             {
                 var manufacturer = await _manufacturerService.GetManufacturerByIdAsync(x.ManufacturerId);
-                var manModel = new SpeedTabManufacturerModel()
+                return new SpeedTabManufacturerModel()
                 {
                     Id = x.Id,
                     SpeedTabItemId = x.SpeedTabItemId,
@@ -407,8 +400,6 @@ public class SpeedTabModelFactory : ISpeedTabModelFactory
                     Manufacturer = manufacturer?.Name ?? "(unknown manufacturer)",
                     Published = manufacturer?.Published ?? false
                 };
-
-                return manModel;
             });
         });
 
