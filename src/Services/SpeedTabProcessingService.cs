@@ -115,9 +115,9 @@ public class SpeedTabProcessingService : ISpeedTabProcessingService
         {
 
             var manufacturerTabIds = await (from m in _speedTabManufacturerRepository.Table
-                              join pm in _productManufacturerRepository.Table on m.ManufacturerId equals pm.ManufacturerId
-                              where pm.ProductId == productId
-                              select m.SpeedTabItemId).Distinct().ToListAsync();
+                                            join pm in _productManufacturerRepository.Table on m.ManufacturerId equals pm.ManufacturerId
+                                            where pm.ProductId == productId
+                                            select m.SpeedTabItemId).Distinct().ToListAsync();
             ids.AddRange(manufacturerTabIds);
         }
         ids = ids.Distinct().ToList();
